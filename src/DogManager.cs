@@ -1,0 +1,33 @@
+using System.Collections.Generic;
+using InControl;
+
+using UnityEngine;
+
+/// <summary>
+/// Scene-wide registry of dog spheres, with palettes for bases and tongues.
+/// </summary>
+public class DogManager : MonoBehaviour
+{
+    public static DogManager instance;
+
+    [HideInInspector]
+    public System.Collections.Generic.List<DogSphere> frontDogSpheres;
+    [HideInInspector]
+    public System.Collections.Generic.List<DogSphere> playerFrontSpheres;
+    [HideInInspector]
+    public System.Collections.Generic.List<DogSphere> allDogSpheres;
+
+    [Header("materials & colors")]
+    public UnityEngine.Material[] baseMaterials;
+    public UnityEngine.Color[] tongueColors;
+
+    void Awake()
+    {
+        // The last instance to wake becomes the shared instance; the lists start empty and are
+        // filled elsewhere.
+        instance = this;
+        frontDogSpheres = new List<DogSphere>();
+        allDogSpheres = new List<DogSphere>();
+        playerFrontSpheres = new List<DogSphere>();
+    }
+}
