@@ -1216,9 +1216,9 @@ public class DogSphere : MonoBehaviour {
                 vInput += inputDeviceUse.LeftStick.Y;
             }
 
-            // Keyboard running is true only on the frame the button goes down. With a gamepad,
-            // holding the right trigger is read instead.
-            running = Input.GetButtonDown("Run" + pID.ToString());
+            // Keyboard running is true while the button is held. With a gamepad, holding the right
+            // trigger is read instead.
+            running = Input.GetButton("Run" + pID.ToString());
             if (inputDeviceUse != null) {
                 running = inputDeviceUse.RightTrigger.IsPressed;
             }
@@ -1757,13 +1757,12 @@ public class DogSphere : MonoBehaviour {
 
         tailPointEndTarget = p1;
 
-        // The sprung end is worked out but not used for drawing.
         tailPointEndAdd = BasicFunctions.SpringVector(tailPointEndAdd, tailPointEndCur, tailPointEndTarget, 0.01f, 0.25f, 0.5f, 0.925f);
         tailPointEndCur += tailPointEndAdd;
         
         //
         tailPoints[0] = p0;
-        tailPoints[1] = p1;
+        tailPoints[1] = tailPointEndCur;
 
         //
         tailLine.SetPositions(tailPoints);

@@ -66,7 +66,7 @@ public class TransitionScript : MonoBehaviour
         // Runs once: when the park closes, the circle closes at speed 1.25 and the game quits.
         if (!didQuit && GameManager.instance.parkIsClosing)
         {
-            Reset(true, 1.25f, false, "", false);
+            Reset(true, 1.25f, false, "", true);
             didQuit = true;
         }
     }
