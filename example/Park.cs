@@ -71,6 +71,8 @@ public class Park
         InputManager.DetachAll();
         AchievementHelper.unlockedAchievements.Clear();
         Park park = new Park();
+        // the project's physics setting: a stronger pull than the default, so jumps come down fast
+        Physics.gravity = new Vector3(0f, -30f, 0f);
 
         int groundMask = 1 << groundLayer;
         int waterMask = 1 << waterLayer;
@@ -184,7 +186,7 @@ public class Park
         // the park
         Box("ground", new Vector3(0f, -0.5f, 0f), new Vector3(120f, 1f, 120f), groundLayer);
         park.pond = Box("pond", new Vector3(10f, 0.2f, -10f), new Vector3(8f, 0.4f, 8f), waterLayer, true).transform;
-        park.wall = Box("wall", new Vector3(-12f, 1.5f, 12f), new Vector3(10f, 3f, 0.5f), wallLayer).transform;
+        park.wall = Box("wall", new Vector3(-12f, 3f, 12f), new Vector3(10f, 6f, 0.5f), wallLayer).transform;
         gameManager.voetbalveldBaseTransform = Make("voetbalveldBase", new Vector3(0f, 0f, 45f)).transform;
         gameManager.basketbalBaseTransform = Make("basketbalBase", new Vector3(-45f, 0f, 0f)).transform;
 
@@ -223,7 +225,7 @@ public class Park
                 f.lineMat = Blank("stem"); f.hasWaterCircle = i == 1; f.waterLayerMask = waterMask;
             });
             GameObject frog = Make("frog" + i, flowerPositions[i] + Vector3.up);
-            Add<Rigidbody>(frog, r => { r.mass = 3.5f; r.drag = 0.5f; });
+            Add<Rigidbody>(frog, r => { r.mass = 2f; r.drag = 0.5f; });
             Add<SphereCollider>(frog, s => s.radius = 0.15f);
             Add<FrogScript>(frog, f => { f.flowerSit = flower; f.groundLayerMask = groundMask; f.waterLayerMask = waterMask; f.limbMat = Blank("frogLimb"); f.tongueMat = Blank("frogTongue"); });
             Add<GrabbableScript>(frog, g => g.myGrabType = GrabbableScript.GrabType.Misc);
@@ -236,6 +238,7 @@ public class Park
         // bones, a free ball and a human holding a second ball
         UnityEngine.Object.Instantiate(bone, new Vector3(-3f, 0.3f, -3f), Quaternion.identity);
         UnityEngine.Object.Instantiate(bone, new Vector3(3f, 0.3f, 8f), Quaternion.identity);
+        UnityEngine.Object.Instantiate(stick, new Vector3(2f, 0.3f, 0f), Quaternion.identity);
         park.freeBall = UnityEngine.Object.Instantiate(ball, new Vector3(-9f, 0.2f, 6f), Quaternion.identity).GetComponent<GrabbableScript>();
 
         GameObject lower = Make("humanLower", new Vector3(-8f, 1f, -10f));

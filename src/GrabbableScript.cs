@@ -166,7 +166,7 @@ public class GrabbableScript : MonoBehaviour
         throwDir.y = 0f;
         throwDir = throwDir.normalized + Vector3.up;
 
-        float throwSpeed = 4f;
+        float throwSpeed = 8f;
         myRigidbody.AddForce(throwDir * (throwSpeed * _fac), ForceMode.VelocityChange);
     }
 
