@@ -90,10 +90,10 @@ public class Park
         LodVisuals(dogSphere);
 
         GameObject dogHead = new GameObject("dogHead");
-        Add<Rigidbody>(dogHead, r => r.useGravity = false);
+        Add<Rigidbody>(dogHead, r => { r.useGravity = false; r.mass = 0.2f; });
         Add<SphereCollider>(dogHead);
         Add<MeshRenderer>(dogHead);
-        Add<DogHead>(dogHead, h => { h.force = 400f; h.drag = 30f; });
+        Add<DogHead>(dogHead, h => { h.force = 80f; h.drag = 6f; });
         Transform face = Make("face", new Vector3(0f, 0f, 0.4f), dogHead.transform).transform;
         Transform mouth = Make("mouth", new Vector3(0f, -0.15f, 0.2f), face).transform;
         Make("mouthNormal", Vector3.zero, mouth);
