@@ -21,6 +21,7 @@ public class Park
     public GrabbableScript freeBall;
     public Transform wall;
     public Transform pond;
+    public List<SpringBackToOrigin> lilyPads = new List<SpringBackToOrigin>();
 
     static Material Blank(string _name) => new Material { name = _name };
 
@@ -279,7 +280,7 @@ public class Park
             GameObject pad = Make("lilyPad", pos);
             Add<Rigidbody>(pad, r => { r.useGravity = false; r.mass = 0.5f; });
             Add<SphereCollider>(pad, s => s.radius = 0.4f);
-            Add<SpringBackToOrigin>(pad, s => { s.force = 5f; s.drag = 2f; });
+            park.lilyPads.Add(Add<SpringBackToOrigin>(pad, s => { s.force = 5f; s.drag = 2f; }));
         }
         Add<StickSpawner>(new GameObject("StickSpawner"), s => { s.stickCount = 6; s.rangeMax = 12f; });
 
