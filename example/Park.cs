@@ -242,20 +242,19 @@ public class Park
         UnityEngine.Object.Instantiate(stick, new Vector3(2f, 0.3f, 0f), Quaternion.identity);
         park.freeBall = UnityEngine.Object.Instantiate(ball, new Vector3(-9f, 0.2f, 6f), Quaternion.identity).GetComponent<GrabbableScript>();
 
-        GameObject lower = Make("humanLower", new Vector3(-8f, 1f, -10f));
-        Add<Rigidbody>(lower, r => r.drag = 5f);
+        GameObject lower = Make("humanLower", new Vector3(-8f, 1.9f, -10f));
+        Add<Rigidbody>(lower, r => r.drag = 20f);
         SphereCollider lowerCollider = Add<SphereCollider>(lower, s => s.radius = 0.4f);
         Make("visuals", Vector3.zero, lower.transform);
-        GameObject upper = Make("humanUpper", new Vector3(-8f, 1.9f, -10f));
+        GameObject upper = Make("humanUpper", new Vector3(-8f, 2.8f, -10f));
         Add<Rigidbody>(upper, r => { r.useGravity = false; r.drag = 2f; });
         SphereCollider upperCollider = Add<SphereCollider>(upper, s => s.radius = 0.4f);
         Add<MeshRenderer>(Make("visuals", Vector3.zero, upper.transform));
         park.humanLower = Add<HumanSphere>(lower);
         park.humanUpper = Add<HumanSphere>(upper);
-        park.heldBall = UnityEngine.Object.Instantiate(ball, upper.transform.position, Quaternion.identity).GetComponent<GrabbableScript>();
         foreach (HumanSphere h in new[] { park.humanLower, park.humanUpper })
         {
-            h.myRadius = 0.4f; h.legLength = 1f; h.legWidth = 0.15f; h.groundLayerMask = groundMask; h.avoidLayerMask = wallMask;
+            h.myRadius = 0.4f; h.legLength = 2f; h.legWidth = 0.15f; h.groundLayerMask = groundMask; h.avoidLayerMask = wallMask;
             h.limbMat = Blank("humanLimb"); h.bodyMat = Blank("humanBody"); h.headMat = Blank("humanHead");
             h.myTopSphere = park.humanUpper;
         }
@@ -264,6 +263,7 @@ public class Park
         park.humanUpper.targetSphere = park.humanLower;
         park.humanUpper.force = 300f;
         park.humanUpper.drag = 20f;
+        park.heldBall = UnityEngine.Object.Instantiate(ball, upper.transform.position, Quaternion.identity).GetComponent<GrabbableScript>();
         park.humanUpper.humanGrabbableGrabbing = park.heldBall;
         park.heldBall.humanGrabbedBy = park.humanUpper;
         Physics.IgnoreCollision(lowerCollider, upperCollider);
