@@ -209,7 +209,7 @@ public class Park
                 d.playerControlled = i == 0; d.pID = 0; d.randomVisuals = i != 0;
                 d.myDiameter = 0.6f; d.legLength = 0.8f; d.legWidth = 0.1f;
                 d.earLength = 0.3f; d.earWidth = 0.15f; d.earHang = 0.2f; d.earColStart = new Color(0.5f, 0.3f, 0.2f); d.earColEnd = new Color(0.4f, 0.25f, 0.15f);
-                d.tailLength = 0.3f; d.tailWidth = 0.08f; d.tailHang = 0.1f; d.tailColStart = Color.white; d.tailColEnd = Color.white;
+                d.tailLength = 0.3f; d.tailWidth = 0.08f; d.tailHang = 0.1f;
                 d.tongueLength = 0.15f; d.tongueWidth = 0.08f; d.tongueColStart = Color.red; d.tongueColEnd = Color.red;
                 d.bodyLengthFac = 1f;
                 d.bodyMat = Blank("dogBody"); d.limbMat = Blank("dogLimb"); d.earMat = Blank("dogEar"); d.tailMat = Blank("dogTail"); d.tongueMat = Blank("dogTongue");

@@ -109,7 +109,8 @@ public static class Program
         }
         sb.AppendLine("  frogs: " + string.Join(", ", FrogManager.instance.allFrogScripts.Select(f => $"{f.curFrogAIState}{(f.inWater ? " in water" : "")} at {f.myTransform.position}")));
         sb.AppendLine($"  flowers awake: {FlowerManager.instance.allFlowerScripts.Count(f => f.flowerTopCollider.enabled)} of {FlowerManager.instance.allFlowerScripts.Count}");
-        sb.AppendLine($"  human: {(park.humanUpper.humanGrabbableGrabbing != null ? "holds a ball" : "holds nothing")}{(park.humanLower.humanGrabbableJustThrown != null ? $", threw the ball to {park.humanLower.humanGrabbableJustThrown.myTransform.position}" : "")}");
+        sb.AppendLine($"  props tilted: {CanBePushedManager.instance.allCanBePushedScripts.Count(c => (c.transform.Find("visuals").rotation * Vector3.up).y < 0.999f)}, lily pads off their place by {park.lilyPads.Max(p => p.targetTransform == null ? 0f : Vector3.Distance(p.transform.position, p.targetTransform.position)):0.00}");
+        sb.AppendLine($"  human: {(park.humanUpper.humanGrabbableGrabbing != null ? "holds a ball" : "holds nothing")}{(park.humanLower.humanGrabbableJustThrown != null ? $", threw the ball (now at {park.humanLower.humanGrabbableJustThrown.myTransform.position})" : "")}");
         sb.AppendLine($"  bones collected: {GameManager.instance.boneCount}, left {BoneManager.instance.allBoneScripts.Count}");
         sb.AppendLine("  achievements: " + (AchievementHelper.unlockedAchievements.Count == 0 ? "none" : string.Join(", ", AchievementHelper.unlockedAchievements)));
         sb.AppendLine($"  camera at {park.cameraScript.myTransform.position} zoom {park.cameraScript.DistanceAway:0.00}");

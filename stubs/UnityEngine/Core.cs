@@ -101,7 +101,6 @@ namespace UnityEngine
         [NonSerialized] public GameObject gameObject;
 
         public Transform transform => gameObject.transform;
-        public string tag => gameObject.tag;
         public T GetComponent<T>() where T : class => gameObject.GetComponent<T>();
     }
 
@@ -152,9 +151,6 @@ namespace UnityEngine
                 localScale = new Vector3(scl.x / ps.x, scl.y / ps.y, scl.z / ps.z);
             }
         }
-
-        public int childCount => children.Count;
-        public Transform GetChild(int i) => children[i];
 
         public Vector3 position
         {
