@@ -7,8 +7,7 @@ public class HumanTests
 {
     static void NearHuman(Park park, float distance)
     {
-        Vector3 p = park.humanLower.myTransform.position + new Vector3(distance, 0f, 0f);
-        Teleport(Player, new Vector3(p.x, 0.64f, p.z));
+        StandAt(Player, park.humanLower.myTransform.position + new Vector3(distance, 0f, 0f));
     }
 
     [Fact]

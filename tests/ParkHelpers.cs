@@ -24,5 +24,8 @@ public static class ParkHelpers
         }
     }
 
+    /// <summary>Moves a whole dog so it stands on the ground at pos.</summary>
+    public static void StandAt(DogSphere dog, Vector3 pos) => Teleport(dog, new Vector3(pos.x, 0.64f, pos.z));
+
     public static Vector3 Flat(Vector3 v) => new Vector3(v.x, 0f, v.z);
 }

@@ -58,7 +58,7 @@ public class FrogTests
         Assert.True(Vector3.Distance(frog.myTransform.position, frog.flowerSit.myVisuals.position) < 0.5f);
 
         Vector3 dogPos = frog.myTransform.position + new Vector3(-2.5f, 0f, 0f);
-        Teleport(Player, new Vector3(dogPos.x, 0.64f, dogPos.z));
+        StandAt(Player, dogPos);
         Frames(park, 2);
         Assert.Equal(FrogScript.FrogAIState.Flee, frog.curFrogAIState);
         Assert.False(frog.myRigidbody.isKinematic);
@@ -75,8 +75,7 @@ public class FrogTests
 
         // the pond's frog, scared by a bark within 8 units, lands in the water and sinks
         FrogScript pondFrog = Frog(1);
-        Teleport(Player, pondFrog.myTransform.position + new Vector3(-6f, 0f, 0f));
-        Player.myTransform.position = new Vector3(Player.myTransform.position.x, 0.64f, Player.myTransform.position.z);
+        StandAt(Player, pondFrog.myTransform.position + new Vector3(-6f, 0f, 0f));
         Frames(park, 2, "Bark0");
         Assert.Equal(FrogScript.FrogAIState.Flee, pondFrog.curFrogAIState);
         Teleport(Player, new Vector3(-20f, 0.64f, 20f));
@@ -96,8 +95,7 @@ public class FrogTests
         Park park = Build();
         Frames(park, 60);
         FrogScript frog = Frog(0);
-        Teleport(Player, frog.myTransform.position + new Vector3(-1.5f, 0f, 0f));
-        Player.myTransform.position = new Vector3(Player.myTransform.position.x, 0.64f, Player.myTransform.position.z);
+        StandAt(Player, frog.myTransform.position + new Vector3(-1.5f, 0f, 0f));
         Frames(park, 40);
         Frames(park, 40, "Mouth0");
         Assert.Same(frog.GetComponent<GrabbableScript>(), Player.myDogHead.grabbableGrabbed);
@@ -145,8 +143,7 @@ public class FlowerTests
         Assert.False(flower.flowerTopCollider.enabled);
         Assert.True(flower.flowerTopRigidbody.IsSleeping());
 
-        Teleport(Player, flower.transform.position + new Vector3(-4f, 0f, 0f));
-        Player.myTransform.position = new Vector3(Player.myTransform.position.x, 0.64f, Player.myTransform.position.z);
+        StandAt(Player, flower.transform.position + new Vector3(-4f, 0f, 0f));
         Frames(park, 2);
         Assert.True(flower.flowerTopCollider.enabled);
         flower.flowerTopTransform.position += new Vector3(0.5f, 0f, 0f);
