@@ -25,9 +25,7 @@ namespace UnityEngine
 
         public static T Instantiate<T>(T original, Vector3 position, Quaternion rotation) where T : Object
         {
-            GameObject go = original as GameObject ?? ((Component)(Object)original).gameObject;
-            GameObject clone = Engine.Clone(go, position, rotation);
-            return original is GameObject ? (T)(Object)clone : (T)(Object)clone.GetComponent(original.GetType());
+            return (T)(Object)Engine.Clone(original as GameObject, position, rotation);
         }
 
         /// <summary>Takes effect at the end of the frame.</summary>
@@ -48,8 +46,6 @@ namespace UnityEngine
         public string tag = "Untagged";
         public bool activeSelf { get; private set; } = true;
         public Transform transform { get; }
-
-        public GameObject() : this("New Game Object") { }
 
         public GameObject(string _name)
         {
@@ -81,15 +77,13 @@ namespace UnityEngine
             return c;
         }
 
-        public T GetComponent<T>() where T : class => GetComponent(typeof(T)) as T;
-
-        public Component GetComponent(Type type)
+        public T GetComponent<T>() where T : class
         {
             foreach (Component c in components)
             {
-                if (!c.destroyed && type.IsInstanceOfType(c))
+                if (!c.destroyed && c is T t)
                 {
-                    return c;
+                    return t;
                 }
             }
             return null;

@@ -6,11 +6,7 @@ namespace Unity.Entities
 
     public interface ISharedComponentData { }
 
-    public struct Entity
-    {
-        public int Index;
-        public int Version;
-    }
+    public struct Entity { }
 }
 
 namespace Unity.Mathematics

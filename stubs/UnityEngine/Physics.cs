@@ -89,13 +89,12 @@ namespace UnityEngine
     {
         public bool enabled = true;
         public bool isTrigger;
-        public Vector3 center;
 
         public Rigidbody attachedRigidbody => gameObject.GetComponent<Rigidbody>();
 
         internal bool Active => !destroyed && enabled && gameObject.activeInHierarchy;
 
-        internal Vector3 WorldCenter => transform.TransformPoint(center);
+        internal Vector3 WorldCenter => transform.position;
 
         internal float ScaleMax
         {
@@ -138,7 +137,7 @@ namespace UnityEngine
         /// <summary>The closest point of the box to p, and whether p is inside (then the way out and its depth).</summary>
         internal Vector3 Closest(Vector3 p, out bool inside, out Vector3 outNormal, out float depth)
         {
-            Vector3 local = transform.InverseTransformPoint(p) - center;
+            Vector3 local = transform.InverseTransformPoint(p);
             Vector3 half = size * 0.5f;
             Vector3 c = new Vector3(Mathf.Clamp(local.x, -half.x, half.x), Mathf.Clamp(local.y, -half.y, half.y), Mathf.Clamp(local.z, -half.z, half.z));
             inside = c == local;
@@ -153,7 +152,7 @@ namespace UnityEngine
                 outNormal = transform.TransformDirection(n).normalized;
                 depth = gaps[axis];
             }
-            return transform.TransformPoint(c + center);
+            return transform.TransformPoint(c);
         }
     }
 
@@ -170,7 +169,6 @@ namespace UnityEngine
     {
         public GameObject gameObject;
         public Transform transform => gameObject.transform;
-        public Collider collider;
     }
 
     public static class Physics
@@ -231,8 +229,8 @@ namespace UnityEngine
             normal = Vector3.up;
             if (c is BoxCollider box)
             {
-                Vector3 a = box.transform.InverseTransformPoint(start) - box.center;
-                Vector3 b = box.transform.InverseTransformPoint(end) - box.center;
+                Vector3 a = box.transform.InverseTransformPoint(start);
+                Vector3 b = box.transform.InverseTransformPoint(end);
                 Vector3 half = box.size * 0.5f;
                 float tMin = 0f, tMax = 1f;
                 int axis = -1;
@@ -268,9 +266,8 @@ namespace UnityEngine
                 {
                     return false;
                 }
-                Vector3 n = Vector3.zero;
                 float sign = pb[axis] - pa[axis] > 0f ? -1f : 1f;
-                n = axis == 0 ? new Vector3(sign, 0f, 0f) : axis == 1 ? new Vector3(0f, sign, 0f) : new Vector3(0f, 0f, sign);
+                Vector3 n = axis == 0 ? new Vector3(sign, 0f, 0f) : axis == 1 ? new Vector3(0f, sign, 0f) : new Vector3(0f, 0f, sign);
                 normal = box.transform.TransformDirection(n).normalized;
                 t = tMin;
                 return true;
@@ -408,7 +405,7 @@ namespace UnityEngine
             {
                 return;
             }
-            Collision collision = new Collision { gameObject = from.gameObject, collider = from };
+            Collision collision = new Collision { gameObject = from.gameObject };
             foreach (Component c in to.gameObject.components.ToArray())
             {
                 if (c is MonoBehaviour b && b.started && b.enabled && !b.destroyed && b.gameObject.activeInHierarchy)

@@ -113,8 +113,5 @@ namespace UnityEngine.Rendering
 
 namespace UnityEngine.UI
 {
-    public class Text : Behaviour
-    {
-        public string text;
-    }
+    public class Text : Behaviour { }
 }
