@@ -21,6 +21,7 @@ public static class Program
             Console.Error.WriteLine("usage: dotnet run --project example -- SCRIPT [SEED]");
             return 2;
         }
+        CultureInfo.CurrentCulture = CultureInfo.InvariantCulture;
         Park park = Park.Build(args.Length > 1 ? int.Parse(args[1]) : 1);
         InputDevice pad = null;
         foreach (string raw in File.ReadAllLines(args[0]))
@@ -99,7 +100,6 @@ public static class Program
     public static string Status(Park park)
     {
         StringBuilder sb = new StringBuilder();
-        CultureInfo.CurrentCulture = CultureInfo.InvariantCulture;
         sb.AppendLine($"frame {Time.frameCount}");
         foreach (DogSphere dog in DogManager.instance.frontDogSpheres)
         {

@@ -115,7 +115,6 @@ namespace UnityEngine
     {
         internal MonoBehaviour owner;
         internal IEnumerator routine;
-        internal object waitingFor;
     }
 
     public sealed class WaitForFixedUpdate { }

@@ -169,12 +169,11 @@ namespace UnityEngine
                 RunPendingStarts();
                 SendAll("FixedUpdate");
                 Physics.Step(Time.fixedDeltaTime);
-                ResumeCoroutines(true);
+                ResumeCoroutines();
             }
             Time.deltaTime = frameTime;
             RunPendingStarts();
             SendAll("Update");
-            ResumeCoroutines(false);
             SendAll("LateUpdate");
             Camera main = Camera.main;
             if (main != null)
@@ -214,11 +213,11 @@ namespace UnityEngine
                 Debug.LogException(e);
                 return false;
             }
-            c.waitingFor = c.routine.Current;
             return true;
         }
 
-        static void ResumeCoroutines(bool fixedStep)
+        /// <summary>The scripts' coroutines all wait for the fixed step.</summary>
+        static void ResumeCoroutines()
         {
             foreach (Coroutine c in coroutines.ToArray())
             {
@@ -226,7 +225,7 @@ namespace UnityEngine
                 {
                     coroutines.Remove(c);
                 }
-                else if (c.owner.gameObject.activeInHierarchy && (c.waitingFor is WaitForFixedUpdate) == fixedStep && !Step(c))
+                else if (c.owner.gameObject.activeInHierarchy && !Step(c))
                 {
                     coroutines.Remove(c);
                 }
