@@ -204,9 +204,9 @@ public class BoneScript : MonoBehaviour
             releaseUpForce += _by.myFace.forward * 0.5f;
         }
 
-        // Impulses are scaled by frame time; at 60 fps delta is about 0.083, so a plain drop adds
-        // an impulse of about 0.042 upward.
-        float delta = 5f * Time.deltaTime;
+        // Impulses do not depend on the frame rate: delta is 5 / 60 ≈ 0.083, so a plain drop
+        // adds an impulse of about 0.042 upward.
+        float delta = 5f / 60f;
         myRigidbody.AddForce(releaseUpForce * delta, ForceMode.Impulse);
 
         //rotation
@@ -216,13 +216,13 @@ public class BoneScript : MonoBehaviour
         
         float add = 50000f;
         Vector3 torqueVec = Vector3.zero;
-        // Each axis gets 30000 to 50000, which times a 60 fps deltaTime gives roughly 500 to 833
-        // torque impulse.
+        // Each axis gets 30000 to 50000, which over 60 gives roughly 500 to 833 torque impulse at
+        // any frame rate.
         torqueVec.x = Random.Range(add * 0.6f, add) * sign0;
         torqueVec.y = Random.Range(add * 0.6f, add) * sign1;
         torqueVec.z = Random.Range(add * 0.6f, add) * sign2;
 
-        myRigidbody.AddTorque(torqueVec * Time.deltaTime, ForceMode.Impulse);
+        myRigidbody.AddTorque(torqueVec / 60f, ForceMode.Impulse);
     }
 
     public void Collect()

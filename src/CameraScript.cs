@@ -206,7 +206,7 @@ public class CameraScript : MonoBehaviour
                 //clamp value
                 if (rotateAround > 360)
                 {
-                    rotateAround = 0f;
+                    rotateAround -= 360f;
                 }
                 else if (rotateAround < 0)
                 {
@@ -218,11 +218,11 @@ public class CameraScript : MonoBehaviour
 
     void SmoothCamMethod()
     {
-        // Reset each step because OccludeRay raises smooth to 10 on a hit; without this it would
-        // stay fast after leaving a wall.
-        smooth = 4.0f;
-
         transform.position = Vector3.Lerp(transform.position, camPosition, Time.deltaTime * smooth);
+
+        // Reset after each use because OccludeRay raises smooth to 10 on a hit; without this it
+        // would stay fast after leaving a wall.
+        smooth = 4.0f;
     }
 
     /// <summary>

@@ -428,7 +428,7 @@ public class DogHead : MonoBehaviour
 
             // The spring force grows with distance and is applied in local axes, so `force` and
             // `drag` together set stiffness and damping.
-            localDst = headTargetTransform.InverseTransformDirection(headTargetTransform.position - myTransform.position);
+            localDst = myTransform.InverseTransformDirection(headTargetTransform.position - myTransform.position);
             myRigidbody.AddRelativeForce(localDst * force);
 
             //damping
@@ -532,7 +532,7 @@ public class DogHead : MonoBehaviour
 
             // During jump and dash the ear ends are pulled hard toward their rest points so the
             // springy lag does not stretch them.
-            if(targetSphere.curPhysicsState == DogSphere.PhysicsState.Jump || targetSphere.curPhysicsState == DogSphere.PhysicsState.Dash)
+            if(targetSphere != null && (targetSphere.curPhysicsState == DogSphere.PhysicsState.Jump || targetSphere.curPhysicsState == DogSphere.PhysicsState.Dash))
             {
                 earEndCurPoints[earIndex] = Vector3.Lerp(earEndCurPoints[earIndex], earEndTargetPoints[earIndex], 20f * Time.deltaTime);
             }
@@ -559,9 +559,9 @@ public class DogHead : MonoBehaviour
         tongueEndTargetPos = tonguePoints[0];
 
         // While grabbing, no offset is added, so the tongue collapses toward its root.
-        if(!targetSphere.myDogHead.grabbing)
+        if(targetSphere == null || !targetSphere.myDogHead.grabbing)
         {
-            if (!targetSphere.mouthOpen)
+            if (targetSphere == null || !targetSphere.mouthOpen)
             {
                 tongueEndTargetPos += myFace.forward * (tongueLength);
                 tongueEndTargetPos += myFace.up * -(tongueLength);

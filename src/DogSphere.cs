@@ -1409,9 +1409,10 @@ public class DogSphere : MonoBehaviour {
 
     public void GetKnocked() {
         // Stops following first, so the leader's follower count drops and it can take another
-        // follower.
+        // follower, and this dog can follow or lead again once it is up.
         if (dogSphereFollow != null) {
             dogSphereFollow.LoseFollower(this);
+            dogSphereFollow = null;
         }
 
         knockedCounter = 0;

@@ -219,7 +219,7 @@ public class FlowerScript : MonoBehaviour
         {
             // Spring force grows with the distance from top to target and is applied in local
             // axes.
-            localDst = topTargetTransform.InverseTransformDirection(topTargetTransform.position - flowerTopTransform.position);
+            localDst = flowerTopTransform.InverseTransformDirection(topTargetTransform.position - flowerTopTransform.position);
             flowerTopRigidbody.AddRelativeForce(localDst * force);
 
             localVel = flowerTopTransform.InverseTransformDirection(flowerTopRigidbody.velocity);

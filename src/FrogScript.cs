@@ -118,7 +118,8 @@ public class FrogScript : MonoBehaviour {
 		// If flowerSit is null, sitTransform stays null and the Sit branch of FixedUpdate never
 		// moves the frog.
 		SitOnFlower (flowerSit);
-		landed = false;
+		// A sitting frog counts as landed, so a scare hops it off its flower.
+		landed = true;
 		canLandDur = 4;
 		canLandCounter = canLandDur;
 		inWater = false;
@@ -532,9 +533,9 @@ public class FrogScript : MonoBehaviour {
 					jumpDir = Vector3.ClampMagnitude (jumpDir, 1.375f);
 				}
 			}
-			// The impulse is scaled by the frame time. At 60 fps this is 400 × 0.0167 ≈ 6.7, so a
-			// hop vector of length 1.375 gives an impulse of about 9.2.
-			float jumpForce = Mathf.Lerp(400f, 400f, 0.5f) * Time.deltaTime;
+			// The impulse is 400 / 60 ≈ 6.7 at any frame rate, so a hop vector of length 1.375
+			// gives an impulse of about 9.2.
+			float jumpForce = Mathf.Lerp(400f, 400f, 0.5f) / 60f;
 			myRigidbody.AddForce (jumpDir * jumpForce, ForceMode.Impulse);
 			//Animation States
 			landed = false;

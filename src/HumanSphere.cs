@@ -388,6 +388,19 @@ public class HumanSphere : MonoBehaviour
             closestDog = GetClosestDog(12);
         }
 
+        // A knocked sphere gets up after knockedDur ticks.
+        if (curPhysicsState == PhysicsState.Knocked)
+        {
+            if (knockedCounter < knockedDur)
+            {
+                knockedCounter++;
+            }
+            else
+            {
+                SetAIState(AIState.Roam);
+                SetPhysicsState(PhysicsState.Normal);
+            }
+        }
 
 
 
@@ -555,7 +568,7 @@ public class HumanSphere : MonoBehaviour
 
             // Spring force toward the target, then drag against the current velocity; force and
             // drag set in the inspector tune stiffness and damping.
-            localDst = topTargetTransform.InverseTransformDirection(topTargetTransform.position - myTransform.position);
+            localDst = myTransform.InverseTransformDirection(topTargetTransform.position - myTransform.position);
             myRigidbody.AddRelativeForce(localDst * force);
             localVel = myTransform.InverseTransformDirection(myRigidbody.velocity);
             myRigidbody.AddRelativeForce(-localVel * drag);
@@ -692,7 +705,7 @@ public class HumanSphere : MonoBehaviour
         knockedCounter = 0;
         SetAIState(AIState.Knocked);
         SetPhysicsState(PhysicsState.Knocked);
-        // Resets the knocked timer; nothing shown here counts it back up.
+        // Resets the knocked timer; Update counts it back up.
         PrefabManager.instance.SpawnPrefab(PrefabManager.instance.dustParticles0[1], myVisuals.position, Quaternion.identity);
         Debug.Log("kablam || " + Time.time);
     }

@@ -104,9 +104,9 @@ public class MiscGrabObject : MonoBehaviour
 
             Vector3 tempDir = Vector3.up * (0.5f * _upFac);
             tempDir += _by.myFace.forward * 0.5f;
-            // The impulse is scaled by frame time. At 0.02s, tempSpeed is 0.6, so with _upFac 1
-            // the impulse is 0.3 up plus 0.3 forward.
-            float tempSpeed = 30f * Time.deltaTime;
+            // tempSpeed is 30 / 60 = 0.5 at any frame rate, so with _upFac 1 the impulse is 0.25
+            // up plus 0.25 forward.
+            float tempSpeed = 30f / 60f;
             myRigidbody.AddForce((tempDir * tempSpeed), ForceMode.Impulse);
         }
 

@@ -32,7 +32,7 @@ public class SpringBackToOrigin : MonoBehaviour
 
     void FixedUpdate()
     {
-        localDst = targetTransform.InverseTransformDirection(targetTransform.position - myTransform.position);
+        localDst = myTransform.InverseTransformDirection(targetTransform.position - myTransform.position);
         // force acts as spring stiffness toward the origin.
         myRigidbody.AddRelativeForce(localDst * force);
         localVel = myTransform.InverseTransformDirection(myRigidbody.velocity);

@@ -68,6 +68,16 @@ public class AITests
         Frames(park, 3);
         Assert.DoesNotContain(c, a.myFollowers);
         Assert.NotEqual(DogSphere.AIState.Follow, c.curAIState);
+
+        // a knocked follower leaves its leader, and follows again once it is up
+        Teleport(c, new Vector3(-20f, 0.6f, -20f));
+        a.GetKnocked();
+        Assert.DoesNotContain(a, b.myFollowers);
+        Frames(park, 160);
+        Teleport(a, b.myTransform.position + new Vector3(-2f, 0f, 0f));
+        Frames(park, 3);
+        Assert.Equal(DogSphere.AIState.Follow, a.curAIState);
+        Assert.Contains(a, b.myFollowers);
     }
 
     [Fact]
@@ -106,24 +116,36 @@ public class AITests
 
 public class KnockTests
 {
-    [Fact]
-    public void ADashIntoADogKnocksItOverAndItGetsUp()
+    /// <summary>Stands an AI dog face to face with the player's dog, a dash ahead of it.</summary>
+    static DogSphere FacingThePlayer()
     {
-        Park park = Build();
-        Frames(park, 60);
         DogSphere other = AIDogs[0];
-        // face to face, a dash ahead of the player
         Vector3 fwd = Player.myTransform.forward;
         Teleport(other, Player.myTransform.position + fwd * 1f);
         other.myBackSphere.myTransform.position = other.myTransform.position + fwd * 0.45f;
         other.myTransform.rotation = Quaternion.LookRotation(-fwd);
         other.myBackSphere.myTransform.rotation = other.myTransform.rotation;
+        return other;
+    }
+
+    [Fact]
+    public void ADashIntoADogKnocksItOverAndItGetsUp()
+    {
+        Park park = Build();
+        Frames(park, 60);
+        DogSphere other = FacingThePlayer();
         // it carries a stick that it drops
         GrabbableScript stick = GrabbableManager.instance.allGrabbables.First(g => g.GetComponent<MiscGrabObject>() != null && g.myGrabType == GrabbableScript.GrabType.Misc);
         DogHead otherHead = other.myDogHead;
         stick.Grab(ref otherHead);
         stick.SetFullyGrabbed(true);
-        Frames(park, 30, "Dash0");
+        Rigidbody stickBody = stick.GetComponent<Rigidbody>();
+        for (int i = 0; i < 30 && stickBody.velocity == Vector3.zero; i++)
+        {
+            Frames(park, 1, "Dash0");
+        }
+        // the knock drops it during a physics step, tossed no harder than at 60 frames a second
+        Assert.InRange(Flat(stickBody.velocity).magnitude, 0.1f, 0.5f * 0.5f / stickBody.mass);
 
         Assert.Equal(DogSphere.PhysicsState.Knocked, other.curPhysicsState);
         Assert.Equal(DogSphere.AIState.Knocked, other.curAIState);
@@ -136,6 +158,26 @@ public class KnockTests
         Assert.Equal(DogSphere.PhysicsState.Normal, other.curPhysicsState);
         Assert.NotEqual(DogSphere.AIState.Knocked, other.curAIState);
         Assert.False(other.myDogHead.eyesKnockedObject.activeSelf);
+    }
+
+    [Fact]
+    public void AFrogDroppedInAKnockHopsNoHarderThanAtSixtyFrames()
+    {
+        Park park = Build();
+        Frames(park, 60);
+        DogSphere other = FacingThePlayer();
+        FrogScript frog = FrogManager.instance.allFrogScripts[0];
+        GrabbableScript grabbable = frog.GetComponent<GrabbableScript>();
+        DogHead otherHead = other.myDogHead;
+        grabbable.Grab(ref otherHead);
+        grabbable.SetFullyGrabbed(true);
+        // the knock drops it during a physics step; with a dog near, the hop is 1.375 long
+        for (int i = 0; i < 30 && frog.myRigidbody.velocity == Vector3.zero; i++)
+        {
+            Frames(park, 1, "Dash0");
+        }
+        Assert.Equal(DogSphere.PhysicsState.Knocked, other.curPhysicsState);
+        Assert.InRange(frog.myRigidbody.velocity.magnitude, 3f, 1.375f * 400f / 60f / frog.myRigidbody.mass);
     }
 
     [Fact]

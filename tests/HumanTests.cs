@@ -52,6 +52,24 @@ public class HumanTests
         Assert.Same(park.heldBall, AIDogs[0].grabbableChasing);
         Assert.Equal(DogSphere.AIState.Chase, AIDogs[0].curAIState);
         Assert.Empty(Engine.errors);
+
+        // an upper body turned round, as a collision turns it, springs back onto its target
+        upper.myTransform.rotation = Quaternion.Euler(0f, 180f, 0f);
+        Frames(park, 60);
+        Assert.True(Vector3.Distance(upper.myTransform.position, upper.topTargetTransform.position) < 0.1f);
+    }
+
+    [Fact]
+    public void AKnockedHumanGetsUpAfterKnockedDur()
+    {
+        Park park = Build();
+        Frames(park, 30);
+        park.humanLower.GetKnocked();
+        Frames(park, 200);
+        Assert.Equal(HumanSphere.PhysicsState.Knocked, park.humanLower.curPhysicsState);
+        Frames(park, 60);
+        Assert.Equal(HumanSphere.PhysicsState.Normal, park.humanLower.curPhysicsState);
+        Assert.Equal(HumanSphere.AIState.Roam, park.humanLower.curAIState);
     }
 
     [Fact]

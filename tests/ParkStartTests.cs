@@ -47,9 +47,21 @@ public class ParkStartTests
             Assert.InRange(dog.myTransform.position.y, 0.3f, 1f);
             Assert.True(dog.myDogHead.myTransform.position.y > dog.myTransform.position.y);
         }
+        // a head turned round, as a collision turns it, springs back above its dog all the same
+        Player.myDogHead.myTransform.rotation = Quaternion.Euler(0f, 180f, 0f);
+        Frames(park, 30, "Vertical0=1");
+        Frames(park, 60);
+        Assert.True(Vector3.Distance(Player.myDogHead.myTransform.position, Player.myDogHead.headTargetTransform.position) < 0.1f);
         Assert.Equal(Player, park.cameraScript.dogSphereFollow);
         Assert.True(Vector3.Distance(park.cameraScript.myTransform.position, Player.myTransform.position) < 15f);
         // AI dogs get random looks
         Assert.True(AIDogs.Select(d => d.myRadius).Distinct().Count() > 1);
+
+        // a head left without a target sphere still draws its ears and tongue
+        DogHead loose = PrefabManager.instance.SpawnPrefabAsGameObject(PrefabManager.instance.dogHead0[0], new Vector3(-20f, 2f, 20f), Quaternion.identity).GetComponent<DogHead>();
+        loose.hasTongue = true;
+        Frames(park, 5);
+        Assert.Empty(Engine.errors);
+        Assert.NotEqual(Vector3.zero, loose.earLines[0].GetPosition(1));
     }
 }

@@ -95,8 +95,8 @@ public class FrogTests
         Park park = Build();
         Frames(park, 60);
         FrogScript frog = Frog(0);
+        // the frog hops off as the dog comes near, so the dog comes with its mouth open
         StandAt(Player, frog.myTransform.position + new Vector3(-1.5f, 0f, 0f));
-        Frames(park, 40);
         Frames(park, 40, "Mouth0");
         Assert.Same(frog.GetComponent<GrabbableScript>(), Player.myDogHead.grabbableGrabbed);
         Assert.Equal(FrogScript.FrogAIState.Grabbed, frog.curFrogAIState);
@@ -147,6 +147,8 @@ public class FlowerTests
         Frames(park, 2);
         Assert.True(flower.flowerTopCollider.enabled);
         flower.flowerTopTransform.position += new Vector3(0.5f, 0f, 0f);
+        // a top turned round, as a collision turns it, springs back all the same
+        flower.flowerTopTransform.rotation = Quaternion.Euler(0f, 180f, 0f);
         Frames(park, 90);
         Assert.True(Vector3.Distance(flower.flowerTopTransform.position, flower.topTargetTransform.position) < 0.1f);
 
@@ -176,6 +178,8 @@ public class PropTests
         SpringBackToOrigin pad = park.lilyPads[0];
         Vector3 origin = pad.targetTransform.position;
         pad.transform.position += new Vector3(1f, 0f, 0.5f);
+        // turned round as well, it still springs back to where it started
+        pad.transform.rotation = Quaternion.Euler(0f, 180f, 0f);
         Frames(park, 300);
         Assert.True(Vector3.Distance(pad.transform.position, origin) < 0.2f);
 
