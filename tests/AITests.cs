@@ -116,8 +116,11 @@ public class AITests
 
 public class KnockTests
 {
-    /// <summary>Stands an AI dog face to face with the player's dog, a dash ahead of it.</summary>
-    static DogSphere FacingThePlayer()
+    /// <summary>
+    /// Stands an AI dog face to face with the player's dog, a dash ahead of it, with item in its
+    /// mouth, and dashes into it until the knock drops the item (during a physics step).
+    /// </summary>
+    static DogSphere DashIntoADogHolding(Park park, GrabbableScript item)
     {
         DogSphere other = AIDogs[0];
         Vector3 fwd = Player.myTransform.forward;
@@ -125,6 +128,14 @@ public class KnockTests
         other.myBackSphere.myTransform.position = other.myTransform.position + fwd * 0.45f;
         other.myTransform.rotation = Quaternion.LookRotation(-fwd);
         other.myBackSphere.myTransform.rotation = other.myTransform.rotation;
+        DogHead otherHead = other.myDogHead;
+        item.Grab(ref otherHead);
+        item.SetFullyGrabbed(true);
+        Rigidbody itemBody = item.GetComponent<Rigidbody>();
+        for (int i = 0; i < 30 && itemBody.velocity == Vector3.zero; i++)
+        {
+            Frames(park, 1, "Dash0");
+        }
         return other;
     }
 
@@ -133,18 +144,10 @@ public class KnockTests
     {
         Park park = Build();
         Frames(park, 60);
-        DogSphere other = FacingThePlayer();
-        // it carries a stick that it drops
+        // it carries a stick that it drops, tossed no harder than at 60 frames a second
         GrabbableScript stick = GrabbableManager.instance.allGrabbables.First(g => g.GetComponent<MiscGrabObject>() != null && g.myGrabType == GrabbableScript.GrabType.Misc);
-        DogHead otherHead = other.myDogHead;
-        stick.Grab(ref otherHead);
-        stick.SetFullyGrabbed(true);
+        DogSphere other = DashIntoADogHolding(park, stick);
         Rigidbody stickBody = stick.GetComponent<Rigidbody>();
-        for (int i = 0; i < 30 && stickBody.velocity == Vector3.zero; i++)
-        {
-            Frames(park, 1, "Dash0");
-        }
-        // the knock drops it during a physics step, tossed no harder than at 60 frames a second
         Assert.InRange(Flat(stickBody.velocity).magnitude, 0.1f, 0.5f * 0.5f / stickBody.mass);
 
         Assert.Equal(DogSphere.PhysicsState.Knocked, other.curPhysicsState);
@@ -165,17 +168,9 @@ public class KnockTests
     {
         Park park = Build();
         Frames(park, 60);
-        DogSphere other = FacingThePlayer();
         FrogScript frog = FrogManager.instance.allFrogScripts[0];
-        GrabbableScript grabbable = frog.GetComponent<GrabbableScript>();
-        DogHead otherHead = other.myDogHead;
-        grabbable.Grab(ref otherHead);
-        grabbable.SetFullyGrabbed(true);
-        // the knock drops it during a physics step; with a dog near, the hop is 1.375 long
-        for (int i = 0; i < 30 && frog.myRigidbody.velocity == Vector3.zero; i++)
-        {
-            Frames(park, 1, "Dash0");
-        }
+        DogSphere other = DashIntoADogHolding(park, frog.GetComponent<GrabbableScript>());
+        // with a dog near, the hop is 1.375 long
         Assert.Equal(DogSphere.PhysicsState.Knocked, other.curPhysicsState);
         Assert.InRange(frog.myRigidbody.velocity.magnitude, 3f, 1.375f * 400f / 60f / frog.myRigidbody.mass);
     }
