@@ -90,63 +90,61 @@ public class DogCreator : MonoBehaviour
 
         float myActualRadius = myDiameter * 0.5f;
 
-        //first spawn back one, then head, then front one
-        GameObject tdBack = PrefabManager.instance.SpawnPrefabAsGameObject(PrefabManager.instance.dogSphere0[0], myTransform.position, myTransform.rotation);
-        // The names are swapped against the variables: the sphere called frontO is the back one,
-        // which the camera follows and which is listed as the front sphere.
-        tdBack.name = "frontO";
-        tdBack.transform.localScale = Vector3.one * myDiameter;
-        DogSphere tdSBack = tdBack.GetComponent<DogSphere>();
-        tdSBack.myRadius = myActualRadius;
-        tdSBack.legLength = legLength;
-        tdSBack.legWidth = legWidth;
-        tdSBack.limbMat = limbMat;
-        tdSBack.bodyMat = colorRefMat;
-        tdSBack.playerControlled = playerControlled;
-        tdSBack.pID = pID;
-        tdSBack.rowIndex = 0;
-        tdSBack.bodyLengthFac = bodyLengthFac;
-        // Mass grows with the cube of the diameter; a diameter of 1 adds 1, a diameter of 0.75
-        // adds about 0.42.
-        tdSBack.massFactor += Mathf.Pow(myDiameter, 3f);
-        tdSBack.spdFactor = 1f + Mathf.Pow(myDiameter, 2f);
-
-        if (playerControlled)
-        {
-            GameManager.instance.playerCameraScripts[pID].dogSphereFollow = tdSBack;
-        }
-
-        // Spawned one full diameter behind so the two body spheres touch without overlapping.
-        GameObject tdFront = PrefabManager.instance.SpawnPrefabAsGameObject(PrefabManager.instance.dogSphere0[0], myTransform.position + (myTransform.forward * -(myActualRadius * 2f)), myTransform.rotation);
-
-        // Put on the default layer, unlike the sphere it follows which keeps the prefab's layer.
-        tdFront.layer = 0;
-
-        tdFront.name = "backO";
+        //first spawn front one, then back one, then head
+        GameObject tdFront = PrefabManager.instance.SpawnPrefabAsGameObject(PrefabManager.instance.dogSphere0[0], myTransform.position, myTransform.rotation);
+        tdFront.name = "frontO";
         tdFront.transform.localScale = Vector3.one * myDiameter;
         DogSphere tdSFront = tdFront.GetComponent<DogSphere>();
-        tdSFront.myRadius = myActualRadius;        
+        tdSFront.myRadius = myActualRadius;
         tdSFront.legLength = legLength;
         tdSFront.legWidth = legWidth;
         tdSFront.limbMat = limbMat;
         tdSFront.bodyMat = colorRefMat;
-
         tdSFront.playerControlled = playerControlled;
         tdSFront.pID = pID;
-
-        tdSFront.targetSphere = tdSBack;
-        tdSFront.rowIndex = 1;
-
-        tdSFront.hasTail = true;
-        tdSFront.tailMat = tailMat;
-        tdSFront.tailHang = tailHang;
-        tdSFront.tailLength = tailLength;
-        tdSFront.tailWidth = tailWidth;
-        tdSFront.tailColStart = colorRefEar;
-        tdSFront.tailColEnd = colorRefTail;
+        tdSFront.rowIndex = 0;
         tdSFront.bodyLengthFac = bodyLengthFac;
+        // Mass grows with the cube of the diameter; a diameter of 1 adds 1, a diameter of 0.75
+        // adds about 0.42.
         tdSFront.massFactor += Mathf.Pow(myDiameter, 3f);
         tdSFront.spdFactor = 1f + Mathf.Pow(myDiameter, 2f);
+
+        if (playerControlled)
+        {
+            GameManager.instance.playerCameraScripts[pID].dogSphereFollow = tdSFront;
+        }
+
+        // Spawned one full diameter behind so the two body spheres touch without overlapping.
+        GameObject tdBack = PrefabManager.instance.SpawnPrefabAsGameObject(PrefabManager.instance.dogSphere0[0], myTransform.position + (myTransform.forward * -(myActualRadius * 2f)), myTransform.rotation);
+
+        // Put on the default layer, unlike the sphere it follows which keeps the prefab's layer.
+        tdBack.layer = 0;
+
+        tdBack.name = "backO";
+        tdBack.transform.localScale = Vector3.one * myDiameter;
+        DogSphere tdSBack = tdBack.GetComponent<DogSphere>();
+        tdSBack.myRadius = myActualRadius;        
+        tdSBack.legLength = legLength;
+        tdSBack.legWidth = legWidth;
+        tdSBack.limbMat = limbMat;
+        tdSBack.bodyMat = colorRefMat;
+
+        tdSBack.playerControlled = playerControlled;
+        tdSBack.pID = pID;
+
+        tdSBack.targetSphere = tdSFront;
+        tdSBack.rowIndex = 1;
+
+        tdSBack.hasTail = true;
+        tdSBack.tailMat = tailMat;
+        tdSBack.tailHang = tailHang;
+        tdSBack.tailLength = tailLength;
+        tdSBack.tailWidth = tailWidth;
+        tdSBack.tailColStart = colorRefEar;
+        tdSBack.tailColEnd = colorRefTail;
+        tdSBack.bodyLengthFac = bodyLengthFac;
+        tdSBack.massFactor += Mathf.Pow(myDiameter, 3f);
+        tdSBack.spdFactor = 1f + Mathf.Pow(myDiameter, 2f);
 
         float headRadiusFac = 0.875f;      
 
@@ -157,9 +155,9 @@ public class DogCreator : MonoBehaviour
         tdHead.transform.localScale = Vector3.one * myDiameter * headRadiusFac;
         DogHead tdSHead = tdHead.GetComponent<DogHead>();
         tdSHead.myRadius = myActualRadiusHead;
-        tdSHead.headMat = tdSBack.bodyMat;
+        tdSHead.headMat = tdSFront.bodyMat;
 
-        tdSHead.targetSphere = tdSBack;
+        tdSHead.targetSphere = tdSFront;
         tdSHead.earLength = earLength;
         tdSHead.earWidth = earWidth;
         tdSHead.earHang = earHang;
@@ -179,26 +177,26 @@ public class DogCreator : MonoBehaviour
         tdSHead.massFactor += Mathf.Pow(myDiameter, 3f);
 
         //ignore colliders
-        Physics.IgnoreCollision(tdSFront.GetComponent<SphereCollider>(), tdSBack.GetComponent<SphereCollider>());
-        Physics.IgnoreCollision(tdSFront.GetComponent<SphereCollider>(), tdSHead.GetComponent<SphereCollider>());
+        Physics.IgnoreCollision(tdSBack.GetComponent<SphereCollider>(), tdSFront.GetComponent<SphereCollider>());
         Physics.IgnoreCollision(tdSBack.GetComponent<SphereCollider>(), tdSHead.GetComponent<SphereCollider>());
+        Physics.IgnoreCollision(tdSFront.GetComponent<SphereCollider>(), tdSHead.GetComponent<SphereCollider>());
 
         //set stuff
-        tdSFront.myDogHead = tdSHead;
         tdSBack.myDogHead = tdSHead;
-        tdSBack.myBackSphere = tdSFront;
+        tdSFront.myDogHead = tdSHead;
+        tdSFront.myBackSphere = tdSBack;
 
         //add to stuff
-        DogManager.instance.frontDogSpheres.Add(tdSBack);
+        DogManager.instance.frontDogSpheres.Add(tdSFront);
 
-        DogManager.instance.allDogSpheres.Add(tdSBack);
         DogManager.instance.allDogSpheres.Add(tdSFront);
+        DogManager.instance.allDogSpheres.Add(tdSBack);
 
         //add to playerlists
-        if (tdSBack.playerControlled)
+        if (tdSFront.playerControlled)
         {
             // Only these spheres wake nearby CanBePushed props.
-            DogManager.instance.playerFrontSpheres.Add(tdSBack);
+            DogManager.instance.playerFrontSpheres.Add(tdSFront);
         }
     }    
 }
