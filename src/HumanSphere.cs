@@ -292,7 +292,6 @@ public class HumanSphere : MonoBehaviour
                 legEndOff.Add(Vector3.zero);
 
                 GameObject humanLegO = new GameObject("humanLegO" + i.ToString());
-                Transform humanLegT = humanLegO.transform;
 
                 LineRenderer myLine = humanLegO.AddComponent<LineRenderer>();
                 float thickness = legWidth;
@@ -330,7 +329,6 @@ public class HumanSphere : MonoBehaviour
                 armPointsCur.Add(new Vector3[3]);
 
                 GameObject humanArmO = new GameObject("humanArmO" + i.ToString());
-                Transform humanArmT = humanArmO.transform;
 
                 LineRenderer myLine = humanArmO.AddComponent<LineRenderer>();
                 float thickness = legWidth;
@@ -344,12 +342,12 @@ public class HumanSphere : MonoBehaviour
                 myArms.Add(myLine);
 
                 // hand
-                GameObject myFoot = PrefabManager.instance.SpawnPrefabAsGameObject(PrefabManager.instance.humanFoot0[0], myTransform.position, Quaternion.identity);
-                Transform myFootT = myFoot.transform;
-                myFootT.localScale = Vector3.one * footRadius;
-                MeshRenderer myFootR = myFoot.GetComponent<MeshRenderer>();
-                myFootR.material = limbMat;
-                handTransforms.Add(myFootT);
+                GameObject myHand = PrefabManager.instance.SpawnPrefabAsGameObject(PrefabManager.instance.humanFoot0[0], myTransform.position, Quaternion.identity);
+                Transform myHandT = myHand.transform;
+                myHandT.localScale = Vector3.one * footRadius;
+                MeshRenderer myHandR = myHand.GetComponent<MeshRenderer>();
+                myHandR.material = limbMat;
+                handTransforms.Add(myHandT);
             }
         }
 
@@ -545,18 +543,18 @@ public class HumanSphere : MonoBehaviour
             Vector3 target = targetSphere.myVisuals.position;
             if (targetSphere.moving)
             {
-                float tto = Time.time * 20;
-                float ammo = 0.05f;
-                target += targetSphere.myTransform.forward * -(Mathf.Cos(tto) * ammo);
-                target += targetSphere.myTransform.up * (Mathf.Sin(tto) * ammo);
+                float movBobbleFrequency = Time.time * 20;
+                float movBobbleAmplitude = 0.05f;
+                target += targetSphere.myTransform.forward * -(Mathf.Cos(movBobbleFrequency) * movBobbleAmplitude);
+                target += targetSphere.myTransform.up * (Mathf.Sin(movBobbleFrequency) * movBobbleAmplitude);
             }
             target += targetSphere.myTransform.up * 0.875f;
             target += targetSphere.myTransform.forward * 0.125f;
 
-            float tt = Time.time * 2;
-            float amm = 0.125f;
-            target += targetSphere.myTransform.right * -(Mathf.Sin(tt) * amm);
-            target += targetSphere.myTransform.up * (Mathf.Cos(tt) * amm);
+            float swayTime = Time.time * 2;
+            float swayAmount = 0.125f;
+            target += targetSphere.myTransform.right * -(Mathf.Sin(swayTime) * swayAmount);
+            target += targetSphere.myTransform.up * (Mathf.Cos(swayTime) * swayAmount);
 
             // While the just-threw timer runs, the upper body leans back by 0.375.
             if (justThrewBallCounter < justThrewBallDur)
@@ -590,7 +588,6 @@ public class HumanSphere : MonoBehaviour
                 {
                     float an = Time.time * 20;
                     float amp = 0.325f + runFacCur * 0.525f;
-                    float p = BasicFunctions.ConvertRange(stepCounter, 0, stepRate, 0, 1);
                     // rowIndex 0 and other rows bob in opposite phase.
                     float dir = (rowIndex == 0) ? 1 : -1;
                     visualsOffTarget.y = Mathf.Sin(an) * amp * dir;
@@ -744,30 +741,30 @@ public class HumanSphere : MonoBehaviour
             Vector3 p = Vector3.zero;
             Vector3 pg = Vector3.zero;
 
-            float sidyTemp = (i == 0) ? 1 : -1;
+            float rhSign = (i == 0) ? 1 : -1;
             // Walking: the active leg swings forward and the other back; running swaps this by
             // rowIndex so rows alternate.
-            float swingy = (i == legTurn) ? 1 : -1;
-            float appTurn = (rowIndex == 0) ? 1 : -1;
+            float stepSign = (i == legTurn) ? 1 : -1;
+            float rowSign = (rowIndex == 0) ? 1 : -1;
             if (running == true)
             {
-                swingy = (legTurn == rowIndex) ? 1 : -1;
+                stepSign = (legTurn == rowIndex) ? 1 : -1;
             }
-            float runSine = BasicFunctions.ConvertRange(stepCounter, 0, stepRate, 0, 1);
+            float lerpUp = BasicFunctions.ConvertRange(stepCounter, 0, stepRate, 0, 1);
 
             p = myVisuals.position;
             p += myVisuals.up * -(myRadius * 0.5f);
-            p += myVisuals.right * (myRadius * 0.575f * sidyTemp);
+            p += myVisuals.right * (myRadius * 0.575f * rhSign);
 
             // Foot target is built from the previous hip point, so it lags one fixed step behind
             // the body.
             pg = legPointsCur[i][0];
             pg += myVisuals.up * -legLength;
             pg += myRigidbody.velocity * 0.1f;
-            pg += myVisuals.right * (0.1f * sidyTemp);
+            pg += myVisuals.right * (0.1f * rhSign);
             pg += legEndOff[i];
             float pfLen = 0.625f;
-            pg += myVisuals.forward * (pfLen * sidyTemp);
+            pg += myVisuals.forward * (pfLen * rhSign);
 
             // ground check
             if (curPhysicsState == PhysicsState.Normal || curPhysicsState == PhysicsState.Knocked)
@@ -779,7 +776,7 @@ public class HumanSphere : MonoBehaviour
                 Vector3 seg1 = pg;
                 RaycastHit rayHit;
                 // A foot that touches ground pushes the body up by velocity change; at
-                // rayHit.distance 0 the push is the full trav, and it shrinks to zero at legDist.
+                // rayHit.distance 0 the push is all of stiff, and it shrinks to zero at legDist.
                 if (Physics.Linecast(seg0, seg1, out rayHit, groundLayerMask))
                 {
                     pg = rayHit.point;
@@ -792,14 +789,12 @@ public class HumanSphere : MonoBehaviour
                     }
 
                     // Uses the magnitude of gravity; with the default -9.81 this is about 24.5.
-                    float trav = -Physics.gravity.y * 2.5f;
+                    float stiff = -Physics.gravity.y * 2.5f;
 
-                    Vector3 legIdealEndPosition = (rayHit.point + Vector3.up) * legDist;
-                    float distom = Vector3.Distance(myTransform.position, legIdealEndPosition);
-                    float interp = (legDist - rayHit.distance) / legDist;
+                    float diff = (legDist - rayHit.distance) / legDist;
 
-                    Vector3 holdme = Vector3.up * interp * trav;
-                    myRigidbody.AddForce(holdme, ForceMode.VelocityChange);
+                    Vector3 springForce = Vector3.up * diff * stiff;
+                    myRigidbody.AddForce(springForce, ForceMode.VelocityChange);
 
 
                     legGrounded[i] = true;
@@ -818,7 +813,7 @@ public class HumanSphere : MonoBehaviour
 
             if (curPhysicsState == PhysicsState.Knocked)
             {
-                pg += myTransform.right * (legLength * 0.5f * sidyTemp);
+                pg += myTransform.right * (legLength * 0.5f * rhSign);
             }
 
             // raise leg right after throwing
@@ -835,33 +830,33 @@ public class HumanSphere : MonoBehaviour
             // apply lift while walking
             if (moving == true && legGrounded[i] == true)
             {
-                Vector3 rvn = myRigidbody.velocity.normalized;
-                rvn.y = 0;
+                Vector3 stepDir = myRigidbody.velocity.normalized;
+                stepDir.y = 0;
 
                 if (i == legTurn)
                 {
                     float extra = (0.5f + runFacCur * 0.2f);
-                    float ykk = Mathf.Cos(runSine * 1.75f) * extra;
+                    float peak = Mathf.Cos(lerpUp * 1.75f) * extra;
                     if (rowIndex == 1)
                     {
-                        ykk = Mathf.Sin(runSine * 1.25f) * extra;
+                        peak = Mathf.Sin(lerpUp * 1.25f) * extra;
                     }
-                    rvn.y = ykk;
+                    stepDir.y = peak;
                 }
 
                 float liftSpeedMax = 0.5f;
                 // Swing size grows with speed^1.5, clamped to at least 0.01 and at most 1, so it
                 // tops out at 0.5 once speed reaches 1.
-                float rr = liftSpeedMax * (Mathf.Clamp(Mathf.Pow(myRigidbody.velocity.magnitude, 1.5f), 0.01f, 1));
-                Vector3 vvooaa = (rvn);
-                vvooaa.y = 0;
-                pg += vvooaa * (rr * swingy) * appTurn;
-                pg += myTransform.up * rvn.y;
+                float distRamp = liftSpeedMax * (Mathf.Clamp(Mathf.Pow(myRigidbody.velocity.magnitude, 1.5f), 0.01f, 1));
+                Vector3 offPlan = (stepDir);
+                offPlan.y = 0;
+                pg += offPlan * (distRamp * stepSign) * rowSign;
+                pg += myTransform.up * stepDir.y;
 
                 float unsteadyLift = (runFacCur * 0.275f);
                 pg += myVisuals.forward * unsteadyLift;
                 pg += myRigidbody.velocity * 0.0125f;
-                pg += myVisuals.forward * Mathf.Sin(runSine * 1.75f) * 0.125f;
+                pg += myVisuals.forward * Mathf.Sin(lerpUp * 1.75f) * 0.125f;
             }
 
             legPointsTarget[i][0] = p;
@@ -889,23 +884,23 @@ public class HumanSphere : MonoBehaviour
             Vector3 p1 = Vector3.zero;
             Vector3 p2 = Vector3.zero;
 
-            float sside = (i == 0) ? 1 : -1;
-            float swingy = (i == legTurn) ? 1 : -1;
-            float runSine = BasicFunctions.ConvertRange(stepCounter, 0, stepRate, 0, 1);
+            float rhSign = (i == 0) ? 1 : -1;
+            float stepSign = (i == legTurn) ? 1 : -1;
+            float lerpUp = BasicFunctions.ConvertRange(stepCounter, 0, stepRate, 0, 1);
 
             // throwing
             bool throwingStatus = (i == 0 && humanGrabbableGrabbing != null) ? true : false;
 
             p0 = myVisuals.position;
-            p0 += myVisuals.right * (myRadius * 0.875f * sside);
+            p0 += myVisuals.right * (myRadius * 0.875f * rhSign);
 
             float armLength = 0.875f;
             p1 = armPointsCur[i][0];
             p1 += myVisuals.up * -armLength;
-            p1 += myVisuals.right * (armLength * 0.75f * sside);
+            p1 += myVisuals.right * (armLength * 0.75f * rhSign);
             if (throwingStatus == true)
             {
-                p1 += myVisuals.right * (0.525f * sside);
+                p1 += myVisuals.right * (0.525f * rhSign);
                 p1 += myVisuals.up * (0.875f);
                 p1 += myVisuals.forward * -0.125f;
 
@@ -914,12 +909,12 @@ public class HumanSphere : MonoBehaviour
                 p1 += myVisuals.forward * Mathf.Pow(throwP * 1.0f, 2);
                 p1 += myVisuals.up * -Mathf.Pow(throwP * 0.625f, 2);
 
-                float tt = Time.time * 10;
-                float amm = 0.25f;
-                p1 += myVisuals.up * (Mathf.Sin(tt) * amm);
-                p1 += myVisuals.right * (Mathf.Cos(tt) * amm);
-                p1 += myVisuals.forward * -(Mathf.Cos(tt) * (amm * 0.75f));
-                p1 += myVisuals.up * (Mathf.Sin(tt * 0.25f) * (amm * 1.25f));
+                float circleTime = Time.time * 10;
+                float circleAmount = 0.25f;
+                p1 += myVisuals.up * (Mathf.Sin(circleTime) * circleAmount);
+                p1 += myVisuals.right * (Mathf.Cos(circleTime) * circleAmount);
+                p1 += myVisuals.forward * -(Mathf.Cos(circleTime) * (circleAmount * 0.75f));
+                p1 += myVisuals.up * (Mathf.Sin(circleTime * 0.25f) * (circleAmount * 1.25f));
 
 
                 // avoid dogs
@@ -928,13 +923,13 @@ public class HumanSphere : MonoBehaviour
                 // distance, with the total capped at 0.375.
                 for (int j = 0; j < DogManager.instance.frontDogSpheres.Count; j++)
                 {
-                    DogSphere dd = DogManager.instance.frontDogSpheres[j];
-                    if (dd != null)
+                    DogSphere dog = DogManager.instance.frontDogSpheres[j];
+                    if (dog != null)
                     {
-                        float dst = Vector3.Distance(p1, dd.myVisuals.position);
+                        float dst = Vector3.Distance(p1, dog.myVisuals.position);
                         if (dst <= 5)
                         {
-                            Vector3 dir = p1 - dd.myVisuals.position;
+                            Vector3 dir = p1 - dog.myVisuals.position;
                             float str = 0.125f;
                             avoidance += dir * str;
                         }
@@ -973,37 +968,37 @@ public class HumanSphere : MonoBehaviour
             }
             if (curPhysicsState == PhysicsState.Knocked)
             {
-                p1 += myVisuals.right * (legLength * 0.5f * sside);
+                p1 += myVisuals.right * (legLength * 0.5f * rhSign);
             }
 
             // apply lift while walking
             if (moving == true && legGrounded[i] == true)
             {
-                Vector3 rvn = myRigidbody.velocity.normalized;
-                rvn.y = 0;
+                Vector3 stepDir = myRigidbody.velocity.normalized;
+                stepDir.y = 0;
 
                 if (i == legTurn)
                 {
                     float extra = (0.5f + runFacCur * 0.2f);
-                    float ykk = Mathf.Cos(runSine * 1.75f) * extra;
+                    float peak = Mathf.Cos(lerpUp * 1.75f) * extra;
                     if (rowIndex == 1)
                     {
-                        ykk = Mathf.Sin(runSine * 1.25f) * extra;
+                        peak = Mathf.Sin(lerpUp * 1.25f) * extra;
                     }
-                    rvn.y = ykk;
+                    stepDir.y = peak;
                 }
 
                 float liftSpeedMax = 0.5f;
-                float rr = liftSpeedMax * (Mathf.Clamp(Mathf.Pow(myRigidbody.velocity.magnitude, 1.5f), 0.01f, 1));
-                Vector3 vvooaa = (rvn);
-                vvooaa.y = 0;
-                p1 += vvooaa * (rr * swingy);
-                p1 += myVisuals.up * rvn.y;
+                float distRamp = liftSpeedMax * (Mathf.Clamp(Mathf.Pow(myRigidbody.velocity.magnitude, 1.5f), 0.01f, 1));
+                Vector3 offPlan = (stepDir);
+                offPlan.y = 0;
+                p1 += offPlan * (distRamp * stepSign);
+                p1 += myVisuals.up * stepDir.y;
 
                 float unsteadyLift = (runFacCur * 0.275f);
                 p1 += myVisuals.forward * unsteadyLift;
                 p1 += myRigidbody.velocity * 0.0125f;
-                p1 += myVisuals.forward * Mathf.Sin(runSine * 1.75f) * 0.125f;
+                p1 += myVisuals.forward * Mathf.Sin(lerpUp * 1.75f) * 0.125f;
             }
 
             armPointsTarget[i][0] = p0;
