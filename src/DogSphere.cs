@@ -1052,12 +1052,12 @@ public class DogSphere : MonoBehaviour {
                     float calcUp = Time.time * 20f;
                     float calcOff = 0.325f + (runFacCur * 0.525f);
 
-                    float playerMulti = rowIndex == 0 ? 1f : -1f;
-                    visualsOffTarget.y = Mathf.Sin(calcUp) * calcOff * playerMulti;
+                    float rowSign = rowIndex == 0 ? 1f : -1f;
+                    visualsOffTarget.y = Mathf.Sin(calcUp) * calcOff * rowSign;
                     if (rowIndex == 0) {
                         visualsOffTarget.y += calcOff * 0.25f;
                     }
-                    visualsOffTarget.x = Mathf.Cos(calcUp) * calcOff * playerMulti;
+                    visualsOffTarget.x = Mathf.Cos(calcUp) * calcOff * rowSign;
                 }
                 else {
                     visualsOffTarget = Vector3.Lerp(visualsOffTarget, Vector3.zero, 10f * Time.deltaTime);
@@ -1614,8 +1614,8 @@ public class DogSphere : MonoBehaviour {
             if (moving && legGrounded[i] || inWater) {
                 if (!inWater) {
                     if (!running) {
-                        Vector3 gravDirNor = myRigidbody.velocity.normalized;
-                        gravDirNor.y = 0f;
+                        Vector3 stepDir = myRigidbody.velocity.normalized;
+                        stepDir.y = 0f;
 
                         if (i == legTurn) {
                             float peak = Mathf.Cos(lerpUp * 1.75f) * (0.5f + runFacCur * 0.2f);
@@ -1623,49 +1623,49 @@ public class DogSphere : MonoBehaviour {
                                 peak = Mathf.Sin(lerpUp * 1.25f) * (0.5f + runFacCur * 0.2f);
                             }
 
-                            gravDirNor.y = peak;
+                            stepDir.y = peak;
                         }
 
                         // The stride grows with speed to the power 1.5, from 0.005 up to 0.5. For
                         // example, speed 0.5 gives about 0.18.
                         float distRamp = 0.5f * Mathf.Clamp(Mathf.Pow(myRigidbody.velocity.magnitude, 1.5f), 0.01f, 1f);
 
-                        Vector3 offPlan = gravDirNor;
+                        Vector3 offPlan = stepDir;
                         offPlan.y = 0f;
 
                         p1 += offPlan * (distRamp * stepSign) * rowSign;
-                        p1 += myTransform.up * gravDirNor.y;
+                        p1 += myTransform.up * stepDir.y;
                         p1 += myTransform.forward * (runFacCur * 0.275f);
                         p1 += myRigidbody.velocity * 0.0125f;
                         p1 += myTransform.forward * Mathf.Sin(lerpUp * 1.75f) * 0.125f;  
                     }
                     else {
-                        Vector3 gravDirNor = myRigidbody.velocity.normalized;
+                        Vector3 stepDir = myRigidbody.velocity.normalized;
                         float distRamp = 0.5f * Mathf.Clamp(Mathf.Pow(myRigidbody.velocity.magnitude, 1.5f), 0.01f, 1f);
 
                         if (rowIndex == 0) {
                             float peak = Mathf.Cos(lerpUp * 2f) * (0.325f + runFacCur * 0.1f);
-                            gravDirNor.y = peak;
+                            stepDir.y = peak;
 
                             //
-                            Vector3 offPlan = gravDirNor;
+                            Vector3 offPlan = stepDir;
                             offPlan.y = 0f;
 
                             p1 += offPlan * (distRamp * 2f * stepSign);
-                            p1 += myTransform.up * gravDirNor.y;
+                            p1 += myTransform.up * stepDir.y;
                             p1 += myTransform.forward * Mathf.Sin(lerpUp * 2f) * 0.425f;
                         }
 
                         if (rowIndex == 1) {
                             float peak = Mathf.Cos(lerpUp * 2f) * (0.25f + runFacCur * 0.1f);
-                            gravDirNor.y = peak;
+                            stepDir.y = peak;
 
                             //
-                            Vector3 offPlan = gravDirNor;
+                            Vector3 offPlan = stepDir;
                             offPlan.y = 0f;
 
                             p1 += offPlan * (distRamp * 2f * stepSign);
-                            p1 += myTransform.up * gravDirNor.y;
+                            p1 += myTransform.up * stepDir.y;
                             p1 += myTransform.forward * 0.5f;
                             p1 -= myTransform.forward * Mathf.Sin(lerpUp * 2f) * 0.325f;
                             p1 += myTransform.right * (Mathf.Cos(lerpUp * 2f) * (0.325f * rhSign));
@@ -1795,25 +1795,25 @@ public class DogSphere : MonoBehaviour {
     }
 
     GrabbableScript GetClosestGrabbable(float _range) {
-        GrabbableScript ball = null;
+        GrabbableScript closest = null;
         float range = _range;
 
         if (GrabbableManager.instance != null && GrabbableManager.instance.allGrabbables != null && GrabbableManager.instance.allGrabbables.Count > 0) {
-            int ballsCount = GrabbableManager.instance.allGrabbables.Count;
+            int grabbablesCount = GrabbableManager.instance.allGrabbables.Count;
 
-            for (int i = 0; i < ballsCount; i++) {
-                GrabbableScript bal = GrabbableManager.instance.allGrabbables[i];
+            for (int i = 0; i < grabbablesCount; i++) {
+                GrabbableScript grabbable = GrabbableManager.instance.allGrabbables[i];
 
-                float dist = Vector3.Distance(myTransform.position, bal.myTransform.position);
+                float dist = Vector3.Distance(myTransform.position, grabbable.myTransform.position);
 
                 if (dist < range) {
                     range = dist;
-                    ball = bal;
+                    closest = grabbable;
                 }
             }
         }
 
-        return ball;
+        return closest;
     }
 
     DogSphere GetClosestDog (float _range) {
