@@ -179,7 +179,7 @@ public class BoneScript : MonoBehaviour
             doCollect = true;
             collectCounter = 0;
 
-            if (myGrabbableScript != null && myGrabbableScript != null)
+            if (myGrabbableScript != null)
             {
                 if (GrabbableManager.instance != null && GrabbableManager.instance.allGrabbables.Count > 0)
                 {

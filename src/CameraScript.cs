@@ -143,16 +143,15 @@ public class CameraScript : MonoBehaviour
                     }
                 }
 
-                Vector3 posBasket = myTransform.position;
-                Vector3 posBasketReal = GameManager.instance.basketbalBaseTransform.position;
-                posBasketReal.y = posBasket.y;
+                Vector3 posBasket = GameManager.instance.basketbalBaseTransform.position;
+                posBasket.y = posCur.y;
                 float basketZoomThres = 20f;
 
                 if (!zoomingBasket)
                 {
                     float distThres = basketZoomThres;
 
-                    if (Vector3.Distance(posBasket, posBasketReal) <= distThres)
+                    if (Vector3.Distance(posCur, posBasket) <= distThres)
                     {
                         zoomingBasket = true;
                     }
@@ -161,7 +160,7 @@ public class CameraScript : MonoBehaviour
                 {
                     float distThres = basketZoomThres * 1.175f;
 
-                    if (Vector3.Distance(posBasket, posBasketReal) > distThres)
+                    if (Vector3.Distance(posCur, posBasket) > distThres)
                     {
                         zoomingBasket = false;
                     }

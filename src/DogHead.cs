@@ -187,7 +187,6 @@ public class DogHead : MonoBehaviour
             earPoints.Add(new Vector3[2]);
 
             GameObject earO = new GameObject("earO" + earIndex.ToString());
-            Transform earOTransform = earO.transform;
             LineRenderer earLR = earO.AddComponent<LineRenderer>();
             // Ear width is read here once, so earWidth must be set before Start runs; later
             // changes do not reach the lines.

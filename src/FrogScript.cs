@@ -142,7 +142,6 @@ public class FrogScript : MonoBehaviour {
 			legPointsCur.Add(new Vector3[2]);
 			//LineRenderer Setup
 			GameObject goLine = new GameObject("legO" + i);
-			Transform myLegTransform = goLine.transform;
 			LineRenderer myLeg = goLine.AddComponent<LineRenderer>();
 			float limbWidth = 0.175f;
 			myLeg.startWidth = limbWidth;
@@ -164,7 +163,6 @@ public class FrogScript : MonoBehaviour {
 			armPointsCur.Add(new Vector3[2]);
 			//LineRenderer Setup
 			GameObject goLine = new GameObject("armO" + i);
-			Transform myArmTransform = goLine.transform;
 			LineRenderer myArm = goLine.AddComponent<LineRenderer>();
 			float limbWidth = 0.175f;
 			myArm.startWidth = limbWidth;

@@ -48,7 +48,7 @@ public class PrefabManager : MonoBehaviour
     {
         if (_o != null)
         {
-            GameObject tempObject = (GameObject)Instantiate(_o, _pos, _rot);
+            Instantiate(_o, _pos, _rot);
         }
     }
 
@@ -61,7 +61,7 @@ public class PrefabManager : MonoBehaviour
 
         if (_o != null)
         {
-            tempObject = (GameObject)Instantiate(_o, _pos, _rot);
+            tempObject = Instantiate(_o, _pos, _rot);
         }
 
         return tempObject;
