@@ -11,15 +11,15 @@ public class DogManager : MonoBehaviour
     public static DogManager instance;
 
     [HideInInspector]
-    public System.Collections.Generic.List<DogSphere> frontDogSpheres;
+    public List<DogSphere> frontDogSpheres;
     [HideInInspector]
-    public System.Collections.Generic.List<DogSphere> playerFrontSpheres;
+    public List<DogSphere> playerFrontSpheres;
     [HideInInspector]
-    public System.Collections.Generic.List<DogSphere> allDogSpheres;
+    public List<DogSphere> allDogSpheres;
 
     [Header("materials & colors")]
-    public UnityEngine.Material[] baseMaterials;
-    public UnityEngine.Color[] tongueColors;
+    public Material[] baseMaterials;
+    public Color[] tongueColors;
 
     void Awake()
     {

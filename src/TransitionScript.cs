@@ -103,7 +103,7 @@ public class TransitionScript : MonoBehaviour
                     // load only once.
                     if (loadScene && !loadedScene)
                     {
-                        UnityEngine.SceneManagement.SceneManager.LoadScene(sceneToLoad);
+                        SceneManager.LoadScene(sceneToLoad);
                         loadedScene = true;
                     }
                 }
