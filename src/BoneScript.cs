@@ -204,10 +204,10 @@ public class BoneScript : MonoBehaviour
             releaseUpForce += _by.myFace.forward * 0.5f;
         }
 
-        // Impulses do not depend on the frame rate: delta is 5 / 60 ≈ 0.083, so a plain drop
-        // adds an impulse of about 0.042 upward.
-        float delta = 5f / 60f;
-        myRigidbody.AddForce(releaseUpForce * delta, ForceMode.Impulse);
+        // Impulses do not depend on the frame rate: releaseSpeed is 5 / 60 ≈ 0.083, so a plain
+        // drop adds an impulse of about 0.042 upward.
+        float releaseSpeed = 5f / 60f;
+        myRigidbody.AddForce(releaseUpForce * releaseSpeed, ForceMode.Impulse);
 
         //rotation
         float sign0 = Mathf.Sign(Random.Range(-1f, 1f));

@@ -33,9 +33,9 @@ public class CanBePushed : MonoBehaviour
         topAdd = Vector3.zero;
 
         doUpdate = false;
-        float updateThresf = 8f;
+        float distThreshold = 8f;
         // Stored squared so the distance test can use sqrMagnitude; 8 units becomes 64.
-        updateThreshold = updateThresf * updateThresf;
+        updateThreshold = distThreshold * distThreshold;
 
         CanBePushedManager.instance.allCanBePushedScripts.Add(this);
     }
